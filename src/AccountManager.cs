@@ -15,7 +15,7 @@ public static class AccountManager
     // -------------------------------------------------------
     // Champs & constantes publics
     // -------------------------------------------------------
-    public static readonly string PingUrl = "https://launcher-server.example/api/accounts/ping";
+    public static readonly string PingUrl = GameManager.API_BASE_URL + "/accounts/ping";
     public static string ClientUsername;
 
     private static readonly HttpClient Http = new HttpClient();
@@ -60,7 +60,7 @@ public static class AccountManager
 
         try
         {
-            var res = await Http.PostAsync("https://launcher-server.example/api/friends/add", Json(new
+            var res = await Http.PostAsync(GameManager.API_BASE_URL + "/friends/add", Json(new
             {
                 username = credentials.Value.username,
                 password = GenerateHashCode(credentials.Value.username, credentials.Value.password),
@@ -81,7 +81,7 @@ public static class AccountManager
         if (string.IsNullOrEmpty(ClientUsername)) return Array.Empty<string>();
         try
         {
-            var res = await Http.GetAsync($"https://launcher-server.example/api/friends/get/{ClientUsername}");
+            var res = await Http.GetAsync(GameManager.API_BASE_URL + $"/friends/get/{ClientUsername}");
             var json = await res.Content.ReadAsStringAsync();
             var obj = JObject.Parse(json);
             return obj["data"]?.ToObject<string[]>() ?? Array.Empty<string>();
@@ -100,7 +100,7 @@ public static class AccountManager
 
         try
         {
-            var req = new HttpRequestMessage(HttpMethod.Delete, "https://launcher-server.example/api/friends/remove")
+            var req = new HttpRequestMessage(HttpMethod.Delete, GameManager.API_BASE_URL + "/friends/remove")
             {
                 Content = Json(new
                 {

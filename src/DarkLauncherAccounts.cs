@@ -10,7 +10,7 @@ using Newtonsoft.Json.Linq;
 public static class DarkLauncherAccounts
 {
     private static readonly HttpClient Http = new HttpClient();
-    private const string BaseUrl = "https://launcher-server.example/api/accounts";
+    private static readonly string BaseUrl = GameManager.API_BASE_URL + "/accounts";
 
     private static StringContent Json(object obj)
         => new StringContent(JsonConvert.SerializeObject(obj), Encoding.UTF8, "application/json");

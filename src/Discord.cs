@@ -86,7 +86,7 @@ public static class Discord
 
         string jsonPayload = JsonConvert.SerializeObject(new { embeds = new[] { embed } });
 
-        UnityWebRequest request = new UnityWebRequest("https://discord.com/api/webhooks/WEBHOOK_ID/WEBHOOK_TOKEN", "POST");
+        UnityWebRequest request = new UnityWebRequest(GameManager.BUG_REPORT_WEBHOOK_URL, "POST");
         byte[] bodyRaw = new System.Text.UTF8Encoding().GetBytes(jsonPayload);
         request.uploadHandler = new UploadHandlerRaw(bodyRaw);
         request.downloadHandler = new DownloadHandlerBuffer();

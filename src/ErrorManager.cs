@@ -154,7 +154,7 @@ public class ErrorManager : MonoBehaviour
         downloadDropdownAnim.SetBool(Downloading, true);
         downloadSumSlider.value = 0;
         targetValue = 0;
-        var url = "https://launcher-data.example/data/" + subdir + "/" + fileName;
+        var url = GameManager.BASE_DOWNLOAD_URL + subdir + "/" + fileName;
         using (var webRequest = UnityWebRequest.Get(url))
         {
             webRequest.downloadHandler = new DownloadHandlerBuffer();

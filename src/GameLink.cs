@@ -144,6 +144,7 @@ public class GameLink : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler
 
     public void OpenGamePage()
     {
+        GameManager.Instance.SetGamePage(gameData);
     }
 
     public void OnPointerEnter(PointerEventData eventData)

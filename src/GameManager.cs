@@ -25,9 +25,9 @@ public class GameManager : MonoBehaviour
 
     public static GameManager Instance;
 
-    public const string API_BASE_URL = "https://launcher-server.example/api";
-    public const string BASE_DOWNLOAD_URL = "https://launcher-server.example/data/";
-    public const string BUG_REPORT_WEBHOOK_URL = "https://discord.com/api/webhooks/WEBHOOK_ID/WEBHOOK_TOKEN";
+    public static readonly string API_BASE_URL = Environment.GetEnvironmentVariable("API_BASE_URL") ?? "https://launcher-server.example/api";
+    public static readonly string BASE_DOWNLOAD_URL = Environment.GetEnvironmentVariable("BASE_DOWNLOAD_URL") ?? "https://launcher-server.example/data/";
+    public static readonly string BUG_REPORT_WEBHOOK_URL = Environment.GetEnvironmentVariable("BUG_REPORT_WEBHOOK_URL") ?? "https://discord.com/api/webhooks/WEBHOOK_ID/WEBHOOK_TOKEN";
 
     public static bool IsOnline;
 
@@ -73,6 +73,7 @@ public class GameManager : MonoBehaviour
     [HideInInspector]
     public float targetValue;
     public Animator downloadDropdownAnim;
+    public DownloadSpeedGraph downloadSpeedGraph;
     private bool isDownloadDropdownOpen;
     public AnimationCurve scrollEasingCurve = AnimationCurve.EaseInOut(0, 0, 1, 1);
     private bool isScrolling;

@@ -1,0 +1,4 @@
+// Importée par « using static Launcher; » : aucun membre n'est utilisé pour l'instant.
+public static class Launcher
+{
+}

@@ -1,0 +1,7 @@
+// État d'installation d'un jeu sur cette machine.
+public enum State
+{
+    NoNeed,
+    NeedUpdate,
+    NeedDownload
+}
