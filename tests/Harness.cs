@@ -116,14 +116,12 @@ public static class Harness
     }
 
     // Un nouveau lancement du programme
-    public static void Start(Action afterAwake = null)
+    public static void Start()
     {
         Engine.Reset();
         GameManager.IsOnline = false;
         AccountManager.ClientUsername = null;
         SceneManager.LoadScene("MainMenu");
-        Engine.Frame();
-        afterAwake?.Invoke();
         RunUntil(() => LoadingScreen.Instance && LoadingScreen.Instance.GetComponent<Animator>().GetBool("Hide"));
     }
 
@@ -136,12 +134,6 @@ public static class Harness
             Engine.Frame();
             Thread.Sleep(2);
         }
-    }
-
-    public static void Frames(int count)
-    {
-        for (var i = 0; i < count; i++)
-            Engine.Frame();
     }
 
     public static GameLink Tile(string game) => GameManager.Instance.FindGameLink(new GameData { name = game });

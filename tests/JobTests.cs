@@ -27,6 +27,7 @@ public class JobTests : IDisposable
     {
         Install("Astra", "1.0", "astra", Played);
         Install("Sentinel", "0.9", "bin/sentinel", Daemon);
+        File.WriteAllText(Local("Astra", "Astra.png"), "ancienne");
         Start();
         var gm = GameManager.Instance;
         Assert.True(GameManager.IsOnline);
@@ -44,6 +45,7 @@ public class JobTests : IDisposable
         Assert.Equal((1f, 1f, 1f), (button.text.colorGradient.bottomLeft.r, button.text.colorGradient.topLeft.g, button.text.colorGradient.topRight.b));
         Assert.Equal("Version actuelle: 1.0.0", gm.currentVersionText.text);
         Assert.False(gm.updateCategory.activeSelf);
+        RunUntil(() => File.ReadAllBytes(Local("Astra", "Astra.png")).SequenceEqual(File.ReadAllBytes(Path.Combine(Data, "Astra", "Astra.png"))));
 
         Write("darklauncher/version.txt", "1.1.0");
         Start();
@@ -55,7 +57,15 @@ public class JobTests : IDisposable
     public void OfflineStartAndAListThatIsNotJsonUseTheKeptCopy()
     {
         Start();
-        Start(() => GameManager.Instance.offlineMode = true);
+        Server.StopAsync().Wait();
+        try
+        {
+            Start();
+        }
+        finally
+        {
+            StartServer();
+        }
         var gm = GameManager.Instance;
         Assert.True(gm.offlineIndicator.activeSelf);
         Assert.False(gm.downloadButton.gameObject.activeSelf);
