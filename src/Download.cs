@@ -72,19 +72,8 @@ public static class Download
 
             if (webRequest.result != UnityWebRequest.Result.Success)
             {
-                Debug.LogError("Erreur lors du téléchargement: " + webRequest.error);
-                Debug.LogError("subdir -> " + subdir);
-                Debug.LogError("fileName -> " + fileName);
                 RunningDownloads.Remove(key);
-                Utilities.Error(webRequest.error, new[]
-                {
-                    "<b>DownloadGame()</b>",
-                    "<u>url:</u> `" + url + "`",
-                    "<u>error:</u> " + webRequest.error,
-                    "<u>subdir:</u> " + subdir,
-                    "<u>fileName:</u> " + fileName,
-                    "<u>onCompleted:</u> " + (onCompleted != null ? onCompleted.Method.Name : "null"),
-                });
+                Fail("DownloadGame()", url, webRequest.error, subdir, fileName, onCompleted);
                 yield break;
             }
 
@@ -129,6 +118,23 @@ public static class Download
             gm.downloadButton.interactable = false;
         }
         gm.RefreshView();
+    }
+
+    // Un téléchargement échoué : journal, rapport de bug et écran d'erreur, comme ErrorManager
+    private static void Fail(string method, string url, string error, string subdir, string fileName, Action<string> onCompleted)
+    {
+        Debug.LogError("Erreur lors du téléchargement: " + error);
+        Debug.LogError("subdir -> " + subdir);
+        Debug.LogError("fileName -> " + fileName);
+        Utilities.Error(error, new[]
+        {
+            "<b>" + method + "</b>",
+            "<u>url:</u> `" + url + "`",
+            "<u>error:</u> " + error,
+            "<u>subdir:</u> " + subdir,
+            "<u>fileName:</u> " + fileName,
+            "<u>onCompleted:</u> " + (onCompleted != null ? onCompleted.Method.Name : "null"),
+        });
     }
 
     public static bool IsDownloading(GameData gameData)
@@ -178,16 +184,7 @@ public static class Download
 
         if (webRequest.result != UnityWebRequest.Result.Success)
         {
-            Debug.LogError("Erreur lors du téléchargement: " + webRequest.error);
-            Utilities.Error(webRequest.error, new[]
-            {
-                "<b>DownloadInstantData()</b>",
-                "<u>url:</u> `" + url + "`",
-                "<u>error:</u> " + webRequest.error,
-                "<u>subdir:</u> " + subdir,
-                "<u>fileName:</u> " + fileName,
-                "<u>onCompleted:</u> " + (onCompleted != null ? onCompleted.Method.Name : "null"),
-            });
+            Fail("DownloadInstantData()", url, webRequest.error, subdir, fileName, onCompleted);
             yield break;
         }
 
