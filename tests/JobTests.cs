@@ -214,10 +214,11 @@ public class JobTests : IDisposable
         var output = new StringBuilder();
         launcher.OutputDataReceived += (_, e) => { lock (output) output.AppendLine(e.Data); };
         launcher.BeginOutputReadLine();
+        string Output() { lock (output) return output.ToString(); }
         foreach (var (waitFor, input) in steps)
         {
             var watch = Stopwatch.StartNew();
-            while (!output.ToString().Contains(waitFor) && watch.Elapsed.TotalSeconds < 30)
+            while (!Output().Contains(waitFor) && watch.Elapsed.TotalSeconds < 30)
             {
                 launcher.StandardInput.WriteLine("screen");
                 Thread.Sleep(300);
@@ -227,7 +228,7 @@ public class JobTests : IDisposable
         launcher.StandardInput.WriteLine("quit");
         Assert.True(launcher.WaitForExit(10000));
         launcher.WaitForExit();
-        return output.ToString();
+        return Output();
     }
 
     [Fact]

@@ -105,7 +105,6 @@ namespace UnityEngine
         public Vector3 localScale = Vector3.one;
 
         public Transform parent => gameObject.up?.transform;
-        public int childCount => gameObject.children.Count;
         public Transform GetChild(int index) => gameObject.children[index].transform;
 
         public void SetParent(Transform newParent, bool worldPositionStays = true)
@@ -143,7 +142,6 @@ namespace UnityEngine
         internal readonly List<string> gui = new();
 
         public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine);
-        public void StopAllCoroutines() => Engine.coroutines.ForEach(c => c.done |= c.owner == this);
 
         internal override string Describe() => gui.Count == 0 ? "" : "\n" + string.Join("\n", gui);
     }

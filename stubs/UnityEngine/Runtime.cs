@@ -102,11 +102,10 @@ namespace UnityEngine
     public static class Time
     {
         public static float deltaTime { get; internal set; }
-        public static float time => (float)Engine.now;
         public static float realtimeSinceStartup => (float)Engine.now;
     }
 
-    public enum KeyCode { None, Return, Escape, Space, F1, F2, F3, F4, F5 }
+    public enum KeyCode { F3 }
 
     public static class Input
     {
@@ -153,8 +152,6 @@ namespace UnityEngine
         }
 
         public void SetBool(int id, bool value) => values[names[id]] = value;
-        public void SetBool(string name, bool value) => values[name] = value;
-        public bool GetBool(int id) => values.GetValueOrDefault(names[id]);
         public bool GetBool(string name) => values.GetValueOrDefault(name);
         public void SetTrigger(string name) => values[name] = true;
 
@@ -186,9 +183,8 @@ namespace UnityEngine
     public class Sprite : Object
     {
         public Rect rect { get; private set; }
-        public Texture2D texture { get; private set; }
 
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new() { texture = texture, rect = rect };
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new() { rect = rect };
     }
 
     public class Canvas : Behaviour

@@ -13,7 +13,6 @@ namespace UnityEngine.Events
         private readonly List<UnityAction> runtime = new();
 
         public void AddListener(UnityAction call) => runtime.Add(call);
-        public void RemoveListener(UnityAction call) => runtime.Remove(call);
 
         // Un écouteur tel que l'éditeur l'enregistre : Instantiate le copie en pointant sur la copie de sa cible.
         public void AddPersistentListener(UnityAction call) => persistent.Add(call);
