@@ -133,7 +133,6 @@ public class GameManager : MonoBehaviour
     
     private void SwitchToOfflineMode()
     {
-        if (IsOnline) return;
         IsOnline = false;
         downloadButton.gameObject.SetActive(false);
         offlineIndicator.SetActive(true);
