@@ -27,7 +27,7 @@ public static class AccountManager
     {
         var task = DarkLauncherAccounts.PingAsync();
         yield return new WaitUntil(() => task.IsCompleted);
-        callback?.Invoke(!task.IsFaulted && task.Result);
+        callback?.Invoke(task.IsCompletedSuccessfully && task.Result);
     }
 
     // -------------------------------------------------------

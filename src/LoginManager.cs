@@ -20,7 +20,7 @@ public class LoginManager : MonoBehaviour
         // Connexion avec les identifiants sauvegardés
         var task = DarkLauncherAccounts.TryAutoLoginAsync();
         yield return new WaitUntil(() => task.IsCompleted);
-        if (task.IsFaulted)
+        if (!task.IsCompletedSuccessfully)
         {
             Debug.LogError("Échec de la connexion automatique : " + task.Exception?.GetBaseException().Message);
             yield break;
