@@ -80,7 +80,12 @@ public static class DarkLauncherAccounts
     private static void SaveCredentials(string username, string password)
     {
         string json = JsonConvert.SerializeObject(new { username, password });
-        File.WriteAllText(GetCredentialsPath(), json, Encoding.UTF8);
+        var path = GetCredentialsPath();
+        // Fichier lisible par son seul propriétaire avant d'y écrire le mot de passe (hors Windows, où le dossier est déjà à l'utilisateur)
+        File.WriteAllText(path, string.Empty);
+        if (!RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
+            File.SetUnixFileMode(path, UnixFileMode.UserRead | UnixFileMode.UserWrite);
+        File.WriteAllText(path, json, Encoding.UTF8);
     }
 
     public static (string username, string password)? GetCredentials()

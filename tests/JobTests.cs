@@ -76,6 +76,7 @@ public class JobTests : IDisposable
         Write("darklauncher/games_data.json", "<html>panne</html>");
         Start();
         Assert.NotNull(Tile("Sentinel"));
+        Assert.True(GameManager.Instance.offlineIndicator.activeSelf);
         Assert.Contains("Sentinel", File.ReadAllText(Local("darklauncher", "games_data.json")));
     }
 
@@ -294,6 +295,7 @@ public class JobTests : IDisposable
         Assert.True(await DarkLauncherAccounts.CheckAsync(name));
         Assert.Equal(name, await DarkLauncherAccounts.LoginAsync(name, "secret"));
         Assert.Equal(name, await DarkLauncherAccounts.TryAutoLoginAsync());
+        Assert.Equal(UnixFileMode.UserRead | UnixFileMode.UserWrite, File.GetUnixFileMode(Path.Combine(Home, ".local", "share", "ZendeRen", "DarkLauncher", "credentials.json")));
         Assert.True((await DarkLauncherAccounts.LinkDiscordAsync(name, "secret", "42")).Status);
         Assert.Contains(await DarkLauncherAccounts.GetAllAsync("cle-admin"), account => account.Username == name && account.DiscordId == "42");
         Assert.Null(await DarkLauncherAccounts.GetAllAsync("mauvaise"));
