@@ -82,9 +82,11 @@ public static class DarkLauncherAccounts
         string json = JsonConvert.SerializeObject(new { username, password });
         var path = GetCredentialsPath();
         // Fichier lisible par son seul propriétaire avant d'y écrire le mot de passe (hors Windows, où le dossier est déjà à l'utilisateur)
-        File.WriteAllText(path, string.Empty);
         if (!RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
+        {
+            File.WriteAllText(path, string.Empty);
             File.SetUnixFileMode(path, UnixFileMode.UserRead | UnixFileMode.UserWrite);
+        }
         File.WriteAllText(path, json, Encoding.UTF8);
     }
 
