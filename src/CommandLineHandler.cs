@@ -2,7 +2,6 @@ using System;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Networking;
-using static Launcher;
 
 public class CommandLineHandler : MonoBehaviour
 {

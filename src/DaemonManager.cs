@@ -1,6 +1,5 @@
 using System.Diagnostics;
 using System;
-using static Launcher;
 using Microsoft.Win32;
 using System.IO;
 
