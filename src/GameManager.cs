@@ -191,21 +191,21 @@ public class GameManager : MonoBehaviour
     private static void OnUpdateLauncherDownloadComplete(string filePath)
     {
         var appExePath = Process.GetCurrentProcess().MainModule?.FileName;
-        var m_ParentDirectory = string.Empty;
+        var appDirectory = string.Empty;
         var hasStarted = false;
         
         // Vérifie si le chemin de l'exécutable n'est pas null
         if (appExePath != null)
         {
             // Extrait le répertoire parent
-            m_ParentDirectory = Path.GetDirectoryName(appExePath);
+            appDirectory = Path.GetDirectoryName(appExePath);
         }
 
         // Vérifie si le chemin du répertoire parent n'est pas null
-        if (m_ParentDirectory != null)
+        if (appDirectory != null)
         {
             // Obtient DirectoryInfo pour le répertoire parent
-            var parentDirectoryInfo = Directory.GetParent(m_ParentDirectory);
+            var parentDirectoryInfo = Directory.GetParent(appDirectory);
 
             // Vérifie si le répertoire parent n'est pas null
             if (parentDirectoryInfo != null)
