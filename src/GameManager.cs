@@ -80,8 +80,8 @@ public class GameManager : MonoBehaviour
     private const float scrollDuration = 0.5f;
     private static readonly int IsOpen = Animator.StringToHash("isOpen");
     
-    private int remainingGamesToProcess;
-    private int totalGamesToProcess;
+    private int remainingImagesToProcess;
+    private int totalImagesToProcess;
     // ReSharper disable once NotAccessedField.Local
 
     private string localData;
@@ -335,8 +335,8 @@ public class GameManager : MonoBehaviour
             categoryButtonAnims.Add(buttonAnim);
         }
 
-        remainingGamesToProcess = gameDataList.games.Length * 2;
-        totalGamesToProcess = remainingGamesToProcess;
+        remainingImagesToProcess = gameDataList.games.Length * 2;
+        totalImagesToProcess = remainingImagesToProcess;
         foreach (var game in gameDataList.games)
         {
             var categoryContainer = gameCategoryLinksContainers.FirstOrDefault(newContainer => newContainer.name == game.category).gameContainer;
@@ -443,8 +443,8 @@ public class GameManager : MonoBehaviour
 
     private void OnImageProgress()
     {
-        remainingGamesToProcess--;
-        if (remainingGamesToProcess > 0)
+        remainingImagesToProcess--;
+        if (remainingImagesToProcess > 0)
             return;
         StartCoroutine(FinishLoading());
     }
