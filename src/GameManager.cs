@@ -81,8 +81,8 @@ public class GameManager : MonoBehaviour
     private static readonly int IsOpen = Animator.StringToHash("isOpen");
     
     private int remainingImagesToProcess;
-    private int totalImagesToProcess;
     // ReSharper disable once NotAccessedField.Local
+    private int totalImagesToProcess;
 
     private string localData;
 
