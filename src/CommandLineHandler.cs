@@ -53,6 +53,6 @@ public class CommandLineHandler : MonoBehaviour
         }
     }
    
-    void StartCommand(string args) => popupManager.AddPopup(args);
+    void StartCommand(string gameName) => popupManager.AddPopup(gameName);
     
 }
