@@ -11,9 +11,9 @@ using UnityEngine.UI;
 using Xunit;
 using static Harness;
 
-public class JobTests : IDisposable
+public class LauncherTests : IDisposable
 {
-    public JobTests() => Fresh();
+    public LauncherTests() => Fresh();
 
     public void Dispose()
     {
